@@ -1,0 +1,7 @@
+namespace BotWorker.Models.Enums;
+
+public enum EBotType
+{
+    Cron,
+    TimeSpan
+}

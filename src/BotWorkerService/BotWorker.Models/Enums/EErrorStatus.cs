@@ -1,0 +1,8 @@
+namespace BotWorker.Models.Enums;
+
+public enum EErrorStatus
+{
+    None,
+    InRetry,
+    UnRecovarable
+}
