@@ -19,11 +19,11 @@ public class Dao : IDao
         return Task.FromResult(entity);
     }
 
-    public Task<T> AddAsync<T>(T entity) where T : Entity
+    public async Task<T> AddAsync<T>(T entity) where T : Entity
     {
         entity.Id = _rows.Count + 1;
-        UpdateAsync(entity);
-        return Task.FromResult(entity);
+        await UpdateAsync(entity);
+        return entity;
     }
 
     public Task UpdateAsync<T>(T entity) where T : Entity
